@@ -2185,7 +2185,7 @@ namespace FT8XXXOnOffTester
             else
             {
                 testVoltageMax.Text = $"9";
-                _testVlotageMax = 5;
+                _testVlotageMax = 9;
             }
 
         }

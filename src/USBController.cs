@@ -307,13 +307,13 @@ namespace FT8XXXOnOffTester
         {
             try
             {
+                currentPort.DiscardOutBuffer();
                 if (autoShutdown)
                 {
                     channelChange.Append("SOUR:OUTP 0 \n ;");
                     currentPort.Write(channelChange.ToString());
                     channelChange.Remove(0, channelChange.Length);
                 }
-                currentPort.DiscardOutBuffer();
                 currentPort.Write("SYST:LOC \n ;");
                 powerPortFound = false;
                 realtimeVoltageBackgroundWorker.CancelAsync();
