@@ -72,13 +72,21 @@ namespace FT8XXXOnOffTester.Stubs
         /// </summary>
         public string PortName { get; }
 
-        public bool Remote { get { lock (stateLock) { return remote; } } }
-        public double Voltage { get { lock (stateLock) { return voltage; } } }
-        public bool Output { get { lock (stateLock) { return output; } } }
+        public bool Remote => ReadState(() => remote);
+        public double Voltage => ReadState(() => voltage);
+        public bool Output => ReadState(() => output);
         /// <summary>
         /// How many voltage queries have been answered.
         /// </summary>
-        public int VoltageQueries { get { lock (stateLock) { return voltageQueries; } } }
+        public int VoltageQueries => ReadState(() => voltageQueries);
+
+        private T ReadState<T>(Func<T> read)
+        {
+            lock (stateLock)
+            {
+                return read();
+            }
+        }
 
         private void Serve()
         {
