@@ -86,6 +86,7 @@ namespace FT8XXXOnOffTester
                 {
                     return currentPort;
                 }
+                currentPort.Close();
 
             }
             catch (Exception ex)

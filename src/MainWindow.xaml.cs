@@ -2116,6 +2116,7 @@ namespace FT8XXXOnOffTester
                 {
                     result = 9;
                     textVoltageText.Text = $"{result}";
+                    usbController.isAllowToReadVolute = true;
                     return;
                 }
                 textVoltageText.Text = $"{result}";
@@ -2444,11 +2445,19 @@ namespace FT8XXXOnOffTester
         {
 
             /*Lock thread for one process.*/
-            while (isLocked == false)
+            while (true)
             {
+                // The token is checked and taken in one step, so only one thread gets it.
+                lock (this)
+                {
+                    if (isLocked)
+                    {
+                        isLocked = false;
+                        break;
+                    }
+                }
                 System.Threading.Thread.Sleep(5);
             }
-            isLocked = false;
             MultDevicesStatusStorage threadCell = MultPort as MultDevicesStatusStorage;
             int idx = 1;
             bool bSetOptType = false;
@@ -3038,7 +3047,7 @@ namespace FT8XXXOnOffTester
                         batch = 1;
                         logOutputController.WriteMessage("No voltage jump parameter found, the default voltage (9V) will be used for testing.");
                         usbController.OnAllChannelVoltageChange("9");
-                        currentVoltage = constantVoltage;
+                        currentVoltage = 9;
                     }
                 }
                 else
@@ -3538,7 +3547,9 @@ namespace FT8XXXOnOffTester
                             }
                             else
                             {
-                                m_wPortIndex = arrPortMapInfo.ElementAt(temp5).wPortIndex;
+                                // The mapping at the board's m_DevList position, the one the flag 2
+                                // pass removes.
+                                m_wPortIndex = arrPortMapInfo.ElementAt(m_DevList.FindIndex(dev => dev.m_strDevSN == strSNTempA)).wPortIndex;
                                 arrPulloutDeviceSN.Add(strSNTempA);
                                 arrDeviceSN.Remove(strSNTempA);
                                 if (IsMultDebugRunning)
@@ -3815,6 +3826,8 @@ namespace FT8XXXOnOffTester
                 nDevNum = DllDebuggerAPI.DLL_GPL32DownloaderGetDeviceCount();
                 for (i = 0; i < nDevNum; i++)//10~19ms
                 {
+                    isHaveInList = false;
+                    isHaveDev = false;
                     try
                     {
                         iTempC = DllDebuggerAPI.DLL_GPL32DownloaderGetDeviceSerial(i, readDevSN);
@@ -3965,7 +3978,8 @@ namespace FT8XXXOnOffTester
                 }
                 bool isHaveDev = false;
                 string curDev = string.Empty;
-                for (i = 0; i < m_DevList.Count; i++)
+                // Backwards, so removing an entry does not skip the one after it.
+                for (i = m_DevList.Count - 1; i >= 0; i--)
                 {
                     for (temp5 = 0; temp5 < strNewSNTemp.Count; temp5++)
                     {

@@ -20,6 +20,12 @@ namespace FT8XXXOnOffTester
         private BackgroundWorker realtimeVoltageBackgroundWorker;
 
         /// <summary>
+        /// Held by the poller and by every command for the whole of its exchange on the port, so
+        /// their writes and replies never mix.
+        /// </summary>
+        private readonly object portLock = new object();
+
+        /// <summary>
         /// Cleared around other commands so the poller does not take their replies as voltage
         /// readings.
         /// </summary>
@@ -99,18 +105,19 @@ namespace FT8XXXOnOffTester
         {
             try
             {
-                currentPort.DiscardOutBuffer();
+                // A late reply to an earlier query is dropped, so the next line read answers this
+                // one. Commands already written are left to go out.
+                currentPort.DiscardInBuffer();
                 channelChange.Append("SOUR:VOLT?\n ;");
                 currentPort.Write(channelChange.ToString());
                 // The 100 ms wait gives the supply time to answer before ReadLine.
                 Thread.Sleep(100);
                 channelVoltage = currentPort.ReadLine();
-                // The shared command buffer is emptied only on success. After a failure the old
-                // text stays and is sent again with the next command.
                 channelChange.Remove(0, channelChange.Length);
             }
             catch (Exception ex)
             {
+                channelChange.Remove(0, channelChange.Length);
                 errorTimes++;
                 using (System.IO.StreamWriter logFile = new System.IO.StreamWriter(filePath + @"\ErrInfo.log", true))
                 {
@@ -127,6 +134,7 @@ namespace FT8XXXOnOffTester
             int portNamesNum = 0;
             channelChange.Capacity = 60;
             filePath.Capacity = 100;
+            filePath.Remove(0, filePath.Length);
             filePath.Append(string.Format("{0:s}log", AppDomain.CurrentDomain.BaseDirectory));
 
             try
@@ -172,20 +180,24 @@ namespace FT8XXXOnOffTester
                         powerPortFound = true;
                         openPortOK = true;
 
+                        channelChange.Append("SOUR:VOLT 9\n ; OUTP 1\n ;");
+                        currentPort.WriteTimeout = 150;
+                        // A supply that stops answering fails the read instead of blocking it.
+                        currentPort.ReadTimeout = 150;
+                        currentPort.Write(channelChange.ToString());
+                        channelChange.Remove(0, channelChange.Length);
+
+                        // The poller starts once the start-up commands are written.
                         this.realtimeVoltageBackgroundWorker = new BackgroundWorker();
                         this.realtimeVoltageBackgroundWorker.DoWork += realtimeVoltageBackgroundWorker_DoWork;
                         this.realtimeVoltageBackgroundWorker.WorkerSupportsCancellation = true;
                         this.realtimeVoltageBackgroundWorker.RunWorkerAsync();
 
-                        channelChange.Append("SOUR:VOLT 9\n ; OUTP 1\n ;");
-                        currentPort.WriteTimeout = 150;
-                        currentPort.Write(channelChange.ToString());
-                        channelChange.Remove(0, channelChange.Length);
-
                         portnames = null;
 
-                        // Only the first supply found is used. Ports found later in the list stay
-                        // as they were left.
+                        // Only the first supply found is used. The other ports the scan found are
+                        // closed.
+                        portLists.ForEach(foundPort => foundPort?.Close());
                         return true;
                     }
 
@@ -214,20 +226,23 @@ namespace FT8XXXOnOffTester
             {
                 try
                 {
-                    if (realtimeVoltageBackgroundWorker.CancellationPending)
+                    lock (portLock)
                     {
-                        e.Cancel = true;
-                        return;
-                    }
-                    // The counter wraps back to 0 once it passes 12. Nothing else acts on it.
-                    if (errorTimes > 12)
-                    {
-                        errorTimes = 0;
-                    }
+                        if (realtimeVoltageBackgroundWorker.CancellationPending)
+                        {
+                            e.Cancel = true;
+                            return;
+                        }
+                        // The counter wraps back to 0 once it passes 12. Nothing else acts on it.
+                        if (errorTimes > 12)
+                        {
+                            errorTimes = 0;
+                        }
 
-                    if (isAllowToReadVolute)
-                    {
-                        getRealtimeChannelVoltage();
+                        if (isAllowToReadVolute)
+                        {
+                            getRealtimeChannelVoltage();
+                        }
                     }
 
                 }
@@ -253,12 +268,15 @@ namespace FT8XXXOnOffTester
             isAllowToReadVolute = false;
             try
             {
-                if (currentPort != null && powerPortFound)
+                lock (portLock)
                 {
-                    // Nothing is sent until a supply has been found.
-                    channelChange.Append("SOUR:OUTP 1 \n ;");
-                    currentPort.Write(channelChange.ToString());
-                    channelChange.Remove(0, channelChange.Length);
+                    if (currentPort != null && powerPortFound)
+                    {
+                        // Nothing is sent until a supply has been found.
+                        channelChange.Append("SOUR:OUTP 1 \n ;");
+                        currentPort.Write(channelChange.ToString());
+                        channelChange.Remove(0, channelChange.Length);
+                    }
                 }
             }
             catch (Exception ex)
@@ -281,11 +299,14 @@ namespace FT8XXXOnOffTester
             isAllowToReadVolute = false;
             try
             {
-                if(currentPort != null && powerPortFound)
+                lock (portLock)
                 {
-                    channelChange.Append("SOUR:OUTP 0 \n ;");
-                    currentPort.Write(channelChange.ToString());
-                    channelChange.Remove(0, channelChange.Length);
+                    if(currentPort != null && powerPortFound)
+                    {
+                        channelChange.Append("SOUR:OUTP 0 \n ;");
+                        currentPort.Write(channelChange.ToString());
+                        channelChange.Remove(0, channelChange.Length);
+                    }
                 }
 
             }
@@ -305,46 +326,49 @@ namespace FT8XXXOnOffTester
         /// </summary>
         public void OnCloseUSBConnect()
         {
-            try
+            lock (portLock)
             {
-                currentPort.DiscardOutBuffer();
-                if (autoShutdown)
+                try
                 {
-                    channelChange.Append("SOUR:OUTP 0 \n ;");
-                    currentPort.Write(channelChange.ToString());
-                    channelChange.Remove(0, channelChange.Length);
-                }
-                currentPort.Write("SYST:LOC \n ;");
-                powerPortFound = false;
-                realtimeVoltageBackgroundWorker.CancelAsync();
-                realtimeVoltageBackgroundWorker.Dispose();
-                if (currentPort != null)
-                {
-                    currentPort.Close();
-                }
-                currentPort = null;
-
-            }
-            catch (Exception ex)
-            {
-
-                powerPortFound = false;
-                errorTimes++;
-                if (realtimeVoltageBackgroundWorker != null)
-                {
+                    currentPort.DiscardOutBuffer();
+                    if (autoShutdown)
+                    {
+                        channelChange.Append("SOUR:OUTP 0 \n ;");
+                        currentPort.Write(channelChange.ToString());
+                        channelChange.Remove(0, channelChange.Length);
+                    }
+                    currentPort.Write("SYST:LOC \n ;");
+                    powerPortFound = false;
                     realtimeVoltageBackgroundWorker.CancelAsync();
                     realtimeVoltageBackgroundWorker.Dispose();
-                }
-                if (currentPort != null)
-                {
-                    currentPort.Close();
-                }
-                currentPort = null;
-                using (System.IO.StreamWriter logFile = new System.IO.StreamWriter(filePath + @"\ErrInfo.log", true))
-                {
-                    logFile.Write("Time:\t" + DateTime.Now.ToString() + "\n" + ex.ToString() + "\n");
-                }
+                    if (currentPort != null)
+                    {
+                        currentPort.Close();
+                    }
+                    currentPort = null;
 
+                }
+                catch (Exception ex)
+                {
+
+                    powerPortFound = false;
+                    errorTimes++;
+                    if (realtimeVoltageBackgroundWorker != null)
+                    {
+                        realtimeVoltageBackgroundWorker.CancelAsync();
+                        realtimeVoltageBackgroundWorker.Dispose();
+                    }
+                    if (currentPort != null)
+                    {
+                        currentPort.Close();
+                    }
+                    currentPort = null;
+                    using (System.IO.StreamWriter logFile = new System.IO.StreamWriter(filePath + @"\ErrInfo.log", true))
+                    {
+                        logFile.Write("Time:\t" + DateTime.Now.ToString() + "\n" + ex.ToString() + "\n");
+                    }
+
+                }
             }
         }
         /// <summary>
@@ -356,27 +380,30 @@ namespace FT8XXXOnOffTester
 
             try
             {
-                isAllowToReadVolute = false;
-                currentPort.DiscardOutBuffer();
-                currentPort.Write("SYST:ERR?\n ;");
-                // The waits give the supply time to answer before reading and before the poller
-                // resumes.
-                Thread.Sleep(50);
-                errorMessage = currentPort.ReadLine().ToString();
-                Thread.Sleep(50);
-                // The comparison is exact. A reply with different spacing or case counts as an
-                // error and is logged.
-                if ((errorMessage.Length != 0) && (errorMessage != "0, \"No error\""))
+                lock (portLock)
                 {
-                    using (System.IO.StreamWriter logFile = new System.IO.StreamWriter(filePath + @"\ErrInfo.log", true))
+                    isAllowToReadVolute = false;
+                    currentPort.DiscardOutBuffer();
+                    currentPort.Write("SYST:ERR?\n ;");
+                    // The waits give the supply time to answer before reading and before the poller
+                    // resumes.
+                    Thread.Sleep(50);
+                    errorMessage = currentPort.ReadLine().ToString();
+                    Thread.Sleep(50);
+                    // The comparison is exact. A reply with different spacing or case counts as an
+                    // error and is logged.
+                    if ((errorMessage.Length != 0) && (errorMessage != "0, \"No error\""))
                     {
-                        logFile.Write("Time:\t" + DateTime.Now.ToString() + "\n" + errorMessage + "\n");
+                        using (System.IO.StreamWriter logFile = new System.IO.StreamWriter(filePath + @"\ErrInfo.log", true))
+                        {
+                            logFile.Write("Time:\t" + DateTime.Now.ToString() + "\n" + errorMessage + "\n");
+                        }
+                        isAllowToReadVolute = true;
+                        return errorMessage;
                     }
                     isAllowToReadVolute = true;
-                    return errorMessage;
+                    return ("未查询到错误");
                 }
-                isAllowToReadVolute = true;
-                return ("未查询到错误");
             }
             catch (Exception ex)
             {
@@ -405,12 +432,15 @@ namespace FT8XXXOnOffTester
                 {
                     return false;
                 }
-                channelChange.Append(string.Format("SOUR:VOLT {0} \n ; OUTP 1 \n ;", voltageString));
-                // The write timeout is shortened to 120 ms for this call, and that setting stays
-                // in effect on the port afterwards.
-                currentPort.WriteTimeout = 120;
-                currentPort.Write(channelChange.ToString());
-                channelChange.Remove(0, channelChange.Length);
+                lock (portLock)
+                {
+                    channelChange.Append(string.Format("SOUR:VOLT {0} \n ; OUTP 1 \n ;", voltageString));
+                    // The write timeout is shortened to 120 ms for this call, and that setting
+                    // stays in effect on the port afterwards.
+                    currentPort.WriteTimeout = 120;
+                    currentPort.Write(channelChange.ToString());
+                    channelChange.Remove(0, channelChange.Length);
+                }
 
             }
             catch (Exception ex)

@@ -79,6 +79,11 @@ namespace FT8XXXOnOffTester.Stubs
         /// How many voltage queries have been answered.
         /// </summary>
         public int VoltageQueries => ReadState(() => voltageQueries);
+        /// <summary>
+        /// While set, queries are taken and counted but not answered, as by a supply that has
+        /// stopped talking.
+        /// </summary>
+        public bool Silent { get; set; }
 
         private T ReadState<T>(Func<T> read)
         {
@@ -121,7 +126,7 @@ namespace FT8XXXOnOffTester.Stubs
                     if (trimmed.Length > 0)
                     {
                         string answer = Execute(trimmed);
-                        if (answer != null)
+                        if (answer != null && !Silent)
                         {
                             byte[] bytes = Encoding.ASCII.GetBytes(answer + "\n");
                             write(masterFd, bytes, bytes.Length);

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Threading;
+using System.Threading.Tasks;
 using FT8XXXOnOffTester.Stubs;
 using Xunit;
 
@@ -150,6 +151,33 @@ namespace FT8XXXOnOffTester.Tests
 
             Assert.False(controller.IsPortOpen());
             WaitFor(() => !supply.Output && !supply.Remote);
+        }
+
+        [Fact]
+        public void ErrorQueriesWhileTheReaderPollsGetTheirOwnReplies()
+        {
+            Assert.True(Connect());
+            WaitFor(() => supply.Remote && supply.Voltage == 9 && supply.Output);
+
+            for (int query = 0; query < 20; query++)
+            {
+                Assert.Equal("未查询到错误", controller.ReadError());
+                // Each query meets the reader at another point of its poll.
+                Thread.Sleep(130);
+            }
+            WaitFor(() => Reading() == 9);
+        }
+
+        [Fact]
+        public void ReadErrorFromASupplyThatStoppedAnsweringReturns()
+        {
+            ConnectPaused();
+            supply.Silent = true;
+
+            Task<string> query = Task.Run(controller.ReadError);
+
+            Assert.True(query.Wait(TimeSpan.FromSeconds(5)), "ReadError blocked");
+            Assert.Contains("TimeoutException", query.Result);
         }
 
         [Fact]
