@@ -9,7 +9,7 @@ namespace FT8XXXOnOffTester
     /// conventions below must match that library exactly, or the marshalled data is read at the
     /// wrong offsets.
     /// </summary>
-    class DllDebuggerAPI
+    partial class DllDebuggerAPI
     {
         #region _ST _Struct_
 

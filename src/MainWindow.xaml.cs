@@ -459,7 +459,7 @@ namespace FT8XXXOnOffTester
             int JudgeResult = 0;
             Thread.Sleep(80);
             //已经是管理员身份运行
-            if (DllDebuggerAPI2.IsUserAdminPrivilege())
+            if (DllDebuggerAPI.IsUserAdminPrivilege())
             {
                 FT8XXXOnOffTester.Properties.Settings.Default.RestartCount = 1;
                 FT8XXXOnOffTester.Properties.Settings.Default.Save();
@@ -478,7 +478,7 @@ namespace FT8XXXOnOffTester
                     FT8XXXOnOffTester.Properties.Settings.Default.RestartCount--;
                     FT8XXXOnOffTester.Properties.Settings.Default.Save();
                     string exeName = Process.GetCurrentProcess().MainModule.FileName;
-                    DllDebuggerAPI2.RunasUserW(null, null, exeName, exeName, true, true, false);
+                    DllDebuggerAPI.RunasUserW(null, null, exeName, exeName, true, true, false);
                     this.Close();
                 }
                 //关闭自身

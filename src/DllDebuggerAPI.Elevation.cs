@@ -8,7 +8,7 @@ namespace FT8XXXOnOffTester
     /// <summary>
     /// Checks for administrator rights and starts the program again with them.
     /// </summary>
-    static class DllDebuggerAPI2
+    partial class DllDebuggerAPI
     {
         /// <summary>
         /// True when the process runs as a Windows administrator.
