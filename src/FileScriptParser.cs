@@ -113,7 +113,7 @@ namespace FT8XXXOnOffTester
             root.AppendChild(ele);
         }
 
-        public void WriteXMLIntValue(XmlDocument doc, XmlElement root, String strKeyName, float fValue)
+        public void WriteXMLFloatValue(XmlDocument doc, XmlElement root, String strKeyName, float fValue)
         {
             XmlElement ele = doc.CreateElement(strKeyName);
             // float.ToString uses the current culture, so a file saved under one locale may not
@@ -130,10 +130,10 @@ namespace FT8XXXOnOffTester
             root.AppendChild(ele); 
         }
 
-        public void WriteXMLBoolValue(XmlDocument doc, XmlElement root, String strKeyName, bool strValue)
+        public void WriteXMLBoolValue(XmlDocument doc, XmlElement root, String strKeyName, bool bValue)
         {
             XmlElement ele = doc.CreateElement(strKeyName);
-            ele.InnerText = strValue.ToString();
+            ele.InnerText = bValue.ToString();
             root.AppendChild(ele);
         }
 

@@ -11,7 +11,7 @@ namespace FT8XXXOnOffTester
     {
         private string _portName;
         private SerialPort currentPort;
-        public SerialPort isFoundPort;
+        public SerialPort foundPort;
         System.Text.StringBuilder filePath = new System.Text.StringBuilder();
 
         public FindRightPort(string portName)
@@ -32,8 +32,8 @@ namespace FT8XXXOnOffTester
 
         public void StartFinding()
         {
-            // isFoundPort is null unless the port both opened and answered.
-            isFoundPort = VertifyPort();
+            // foundPort is null unless the port both opened and answered.
+            foundPort = VertifyPort();
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace FT8XXXOnOffTester
         private SerialPort VertifyPort()
         {   
 
-            int errDataNum;
+            int replyLength;
             string currentIdentifier;
 
 
@@ -62,13 +62,13 @@ namespace FT8XXXOnOffTester
                 // The 150 ms timeouts keep a silent port from stalling the scan of every port.
                 currentPort.WriteTimeout = 150;
                 currentPort.ReadTimeout = 150;
-                errDataNum = 0;
+                replyLength = 0;
                 try
                 {
                     // A port that times out or fails here is closed and counted as not found.
                     currentPort.Write("SYST:VERS?\n ;");
                     currentIdentifier = currentPort.ReadLine();
-                    errDataNum = currentIdentifier.Length;
+                    replyLength = currentIdentifier.Length;
                 }
                 catch (Exception ex)
                 {
@@ -82,7 +82,7 @@ namespace FT8XXXOnOffTester
                 }
                 // Any non-empty reply is taken as proof that this is the supply. The reply text
                 // itself is not checked.
-                if (errDataNum > 0)
+                if (replyLength > 0)
                 {
                     return currentPort;
                 }

@@ -48,12 +48,12 @@ namespace FT8XXXOnOffTester
         /// </summary>
         private Thread ThreadFour;
 
-        private FileScriptParser f=null;
+        private FileScriptParser _commonConfigSetting=null;
 
         private FileScriptParser commonConfigSetting
         {
-            get => f;
-            set => f = value;
+            get => _commonConfigSetting;
+            set => _commonConfigSetting = value;
         }
 
         /// <summary>

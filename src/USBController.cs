@@ -149,7 +149,7 @@ namespace FT8XXXOnOffTester
                     {
                         FindRightPort fdp = new FindRightPort(p);
                         fdp.StartFinding();
-                        SerialPort addSP = fdp.isFoundPort;
+                        SerialPort addSP = fdp.foundPort;
                         portLists.Add(addSP);
                     }
 
@@ -158,7 +158,7 @@ namespace FT8XXXOnOffTester
                 {
                     FindRightPort fdp = new FindRightPort(DirectOpenPort);
                     fdp.StartFinding();
-                    SerialPort addSP = fdp.isFoundPort;
+                    SerialPort addSP = fdp.foundPort;
                     portLists.Add(addSP);
                 }
 
