@@ -427,14 +427,13 @@ namespace FT8XXXOnOffTester
                 InitChipType();
                 InitDispatcherTimer();
                 sPreCcfgReg = new DllDebuggerAPI.S_PreReg();
-                // The downloader structs carry fixed arrays of 384 entries.
-                sPreCcfgReg.adwRegAdd = new uint[384];
-                sPreCcfgReg.adwRegVal = new uint[384];
+                sPreCcfgReg.adwRegAdd = new uint[DllDebuggerAPI.MAX_REG_NUM];
+                sPreCcfgReg.adwRegVal = new uint[DllDebuggerAPI.MAX_REG_NUM];
                 sPreCcfgReg.byRegisterNum = 4;
                 sPreReg = new DllDebuggerAPI.S_PreReg();
                 sPreReg.byRegisterNum = 32;
-                sPreReg.adwRegAdd = new uint[384];
-                sPreReg.adwRegVal = new uint[384];
+                sPreReg.adwRegAdd = new uint[DllDebuggerAPI.MAX_REG_NUM];
+                sPreReg.adwRegVal = new uint[DllDebuggerAPI.MAX_REG_NUM];
 
                 /*Log folder path*/
                 filePath = new StringBuilder();
@@ -535,8 +534,8 @@ namespace FT8XXXOnOffTester
                 return;
             }
             DllDebuggerAPI.S_PreReg sPreL = new DllDebuggerAPI.S_PreReg();
-            sPreL.adwRegAdd = new uint[384];
-            sPreL.adwRegVal = new uint[384];
+            sPreL.adwRegAdd = new uint[DllDebuggerAPI.MAX_REG_NUM];
+            sPreL.adwRegVal = new uint[DllDebuggerAPI.MAX_REG_NUM];
 
             /*Prepare for Count String Len*/
             int numOfMassDev = m_DevList.Count;
@@ -743,7 +742,7 @@ namespace FT8XXXOnOffTester
             }
             else
             {
-                if (MotorStatusOne == 3)
+                if (MotorStatusOne == (byte)CDevListItemData.MOTOR_STATE.MS_START)
                 {
                     isOneRunning = false;
                 }
@@ -758,7 +757,7 @@ namespace FT8XXXOnOffTester
             }
             else
             {
-                if (MotorStatusTwo == 3)
+                if (MotorStatusTwo == (byte)CDevListItemData.MOTOR_STATE.MS_START)
                 {
                     isTwoRunning = false;
                 }
@@ -774,7 +773,7 @@ namespace FT8XXXOnOffTester
             }
             else
             {
-                if (MotorStatusThree == 3)
+                if (MotorStatusThree == (byte)CDevListItemData.MOTOR_STATE.MS_START)
                 {
                     isThreeRunning = false;
                 }
@@ -790,7 +789,7 @@ namespace FT8XXXOnOffTester
             }
             else
             {
-                if (MotorStatusFour == 3)
+                if (MotorStatusFour == (byte)CDevListItemData.MOTOR_STATE.MS_START)
                 {
                     isFourRunning = false;
                 }
@@ -2504,8 +2503,8 @@ namespace FT8XXXOnOffTester
                     else
                     {
                         DllDebuggerAPI.S_PreReg sPreL = new DllDebuggerAPI.S_PreReg();
-                        sPreL.adwRegAdd = new UInt32[384];
-                        sPreL.adwRegVal = new UInt32[384];
+                        sPreL.adwRegAdd = new UInt32[DllDebuggerAPI.MAX_REG_NUM];
+                        sPreL.adwRegVal = new UInt32[DllDebuggerAPI.MAX_REG_NUM];
                         int count = 0;
                         // ReadBytesNum (36 or 44) is set per port chip type in SettingPortEnv.
                         switch (threadCell.ReadBytesNum)
@@ -2642,8 +2641,8 @@ namespace FT8XXXOnOffTester
                                     DllDebuggerAPI.DLL_GPL32DownloaderSelectDevice(readSN1);
                                     DllDebuggerAPI.S_PreReg mComuRegister = new DllDebuggerAPI.S_PreReg();
                                     mComuRegister.byRegisterNum = 2;
-                                    mComuRegister.adwRegAdd = new UInt32[384];
-                                    mComuRegister.adwRegVal = new UInt32[384];
+                                    mComuRegister.adwRegAdd = new UInt32[DllDebuggerAPI.MAX_REG_NUM];
+                                    mComuRegister.adwRegVal = new UInt32[DllDebuggerAPI.MAX_REG_NUM];
                                     byte optMethodes = 0x04,
                                         optPorts = 0x05;
 
@@ -4378,12 +4377,12 @@ namespace FT8XXXOnOffTester
                         }
 
                         DllDebuggerAPI.S_PreReg temSPreReg = new DllDebuggerAPI.S_PreReg();
-                        temSPreReg.adwRegAdd = new uint[384];
-                        temSPreReg.adwRegVal = new uint[384];
+                        temSPreReg.adwRegAdd = new uint[DllDebuggerAPI.MAX_REG_NUM];
+                        temSPreReg.adwRegVal = new uint[DllDebuggerAPI.MAX_REG_NUM];
                         DllDebuggerAPI.S_PreReg msLogPreReg = new DllDebuggerAPI.S_PreReg();
                         msLogPreReg.byRegisterNum = 2;
-                        msLogPreReg.adwRegAdd = new uint[384];
-                        msLogPreReg.adwRegVal = new uint[384];
+                        msLogPreReg.adwRegAdd = new uint[DllDebuggerAPI.MAX_REG_NUM];
+                        msLogPreReg.adwRegVal = new uint[DllDebuggerAPI.MAX_REG_NUM];
                         /*Init Chip once*/
                         byte optMethodes = 0x04,
                             optPorts = 0x05;
