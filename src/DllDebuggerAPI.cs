@@ -263,7 +263,7 @@ namespace FT8XXXOnOffTester
                     Uparam = pParam.sParam.dwParam;
                     _sTotalStepCnt = (int)Uparam;
                     // _dwDevStatus becomes 4 on task begin, 2 after each step and 3 at task end.
-                    _dwDevStatus = 4; ;
+                    _dwDevStatus = 4;
                     break;
 
                 case E_GPL32_DOWNLOADER_CALLBACK_PARAM_TYPE.eGPL32_DOWNLOADER_CALLBACK_DONE_TASK_STEP:

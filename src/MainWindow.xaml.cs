@@ -413,8 +413,7 @@ namespace FT8XXXOnOffTester
             InitializeComponent();
             SourceInitialized += new EventHandler(winSourceInitialized);
             // Setup runs only when the app is already admin. Otherwise the window is closing.
-            if (RunasUser() == 1) { ; }
-            else
+            if (RunasUser() != 1)
             {
                 // Polls every 300 ms to refresh the voltage readout and the port lamps.
                 aTimer = new System.Timers.Timer(300);
@@ -523,8 +522,8 @@ namespace FT8XXXOnOffTester
             MutFreChannel.MyFaultCount = 0;
             DllDebuggerAPI.S_ByteArrayDef sTempL = new DllDebuggerAPI.S_ByteArrayDef();
             sTempL.byStatusBuf = new byte[64];
-            byte optMethodes = (byte)0x04,
-                optPorts = (byte)0x13;
+            byte optMethodes = 0x04,
+                optPorts = 0x13;
 
             // Set downloader operation
             bool bSetOptType = DllDebuggerAPI.DLL_GPLB32SetOptType(optMethodes, optPorts);
@@ -538,7 +537,6 @@ namespace FT8XXXOnOffTester
             sPreL.adwRegVal = new uint[DllDebuggerAPI.MAX_REG_NUM];
 
             /*Prepare for Count String Len*/
-            int numOfMassDev = m_DevList.Count;
             string CurrentDevice = MutFreChannel.Name;
 
             uint adwRAddr = 8;
@@ -612,7 +610,7 @@ namespace FT8XXXOnOffTester
                             sw.Write($"Time:\t{System.DateTime.Now.ToString()}\n{exp.ToString()}\n");
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception)
                     {
 
                     }
@@ -670,15 +668,15 @@ namespace FT8XXXOnOffTester
                     // For chips 1 and 2 the duty is scaled by 40.96 and shifted left by 4.
                     // Example: 90% gives 3686, then 58976 (0xE660), which splits into the bytes
                     // 0xE6 and 0x60.
-                    fix = (float)(((int)100) * 0.4096);
-                    ushort u16Duty = (ushort)((float)fix * dupty);
+                    fix = (float)(100 * 0.4096);
+                    ushort u16Duty = (ushort)(fix * dupty);
                     u16Duty = (ushort)(u16Duty << 4);
                     mEfuseArr[2] = (byte)(u16Duty >> 8);
                     mEfuseArr[3] = (byte)(u16Duty & 0xff);
                     mEfuseArr[4] = 0x00;
                     break;
             }
-            int i32Ret = ExecuteMultDebugOpt();
+            ExecuteMultDebugOpt();
         }
 
         /// <summary>
@@ -857,7 +855,7 @@ namespace FT8XXXOnOffTester
             string finishDate = string.Format("{0:yyyy/MM/dd HH:mm:ss}", DateTime.Now);
 
             /*show savingScreen*/
-            if ((string)stopMethodes == "Test Finished")
+            if (savingStopConditon == "Test Finished")
             {
                 if (isShowSavingScreen)
                 {
@@ -892,7 +890,7 @@ namespace FT8XXXOnOffTester
             {
                 string tempPath = "";
                 MultOne.TestStatus = savingStopConditon;
-                if (savingStopConditon == "Test Finished" || (string)stopMethodes == "Click Stop")
+                if (savingStopConditon == "Test Finished" || savingStopConditon == "Click Stop")
                 {
                     if (ThreadOne != null)
                     {
@@ -912,7 +910,7 @@ namespace FT8XXXOnOffTester
             {
                 string tempPath = "";
                 MultTwo.TestStatus = savingStopConditon;
-                if ((string)stopMethodes == "Test Finished" || (string)stopMethodes == "Click Stop")
+                if (savingStopConditon == "Test Finished" || savingStopConditon == "Click Stop")
                 {
                     if (ThreadTwo != null)
                     {
@@ -932,7 +930,7 @@ namespace FT8XXXOnOffTester
             {
                 string tempPath = "";
                 MultThree.TestStatus = savingStopConditon;
-                if ((string)stopMethodes == "Test Finished" || (string)stopMethodes == "Click Stop")
+                if (savingStopConditon == "Test Finished" || savingStopConditon == "Click Stop")
                 {
                     if (ThreadThree != null)
                     {
@@ -952,7 +950,7 @@ namespace FT8XXXOnOffTester
             {
                 string tempPath = "";
                 MultFour.TestStatus = savingStopConditon;
-                if ((string)stopMethodes == "Test Finished" || (string)stopMethodes == "Click Stop")
+                if (savingStopConditon == "Test Finished" || savingStopConditon == "Click Stop")
                 {
                     if (ThreadFour != null)
                     {
@@ -970,7 +968,7 @@ namespace FT8XXXOnOffTester
             }
 
             /*hide savingSceen*/
-            if ((string)stopMethodes == "Test Finished" || (string)stopMethodes == "Click Stop")
+            if (savingStopConditon == "Test Finished" || savingStopConditon == "Click Stop")
             {
                 if (savingTH != null)
                 {
@@ -1167,7 +1165,7 @@ namespace FT8XXXOnOffTester
                                     }
                                 }
                             }
-                            catch (Exception exp)
+                            catch (Exception)
                             {
 
                             }
@@ -1203,9 +1201,7 @@ namespace FT8XXXOnOffTester
         /// </summary>
         void CountDevicesExemTimes()
         {
-            MultDevicesStatusStorage multDevices;
             multDevicesInfoList = new List<MultDevicesStatusStorage>();
-            multDevices = new MultDevicesStatusStorage();
             /*更新状态*/
             if (IsPortOne == true)
             {
@@ -1226,8 +1222,7 @@ namespace FT8XXXOnOffTester
                         failCut1.Text = ((int.Parse(failCut1.Text) + 1)).ToString();
                     }));
                 }
-                multDevices = MultOne;
-                multDevicesInfoList.Add(multDevices);
+                multDevicesInfoList.Add(MultOne);
                 StatusOneCopy = 0x00;
             }
             if (IsPortTwo == true)
@@ -1247,8 +1242,7 @@ namespace FT8XXXOnOffTester
                         failCut2.Text = (int.Parse(failCut2.Text) + 1).ToString();
                     }));
                 }
-                multDevices = MultTwo;
-                multDevicesInfoList.Add(multDevices);
+                multDevicesInfoList.Add(MultTwo);
                 StatusTwoCopy = 0x00;
             }
             if (IsPortThree == true)
@@ -1268,8 +1262,7 @@ namespace FT8XXXOnOffTester
                         failCut3.Text = (int.Parse(failCut3.Text) + 1).ToString();
                     }));
                 }
-                multDevices = MultThree;
-                multDevicesInfoList.Add(multDevices);
+                multDevicesInfoList.Add(MultThree);
                 StatusThreeCopy = 0x00;
             }
             if (IsPortFour == true)
@@ -1289,8 +1282,7 @@ namespace FT8XXXOnOffTester
                         failCut4.Text = (int.Parse(failCut4.Text) + 1).ToString();
                     }));
                 }
-                multDevices = MultFour;
-                multDevicesInfoList.Add(multDevices);
+                multDevicesInfoList.Add(MultFour);
                 StatusFourCopy = 0x00;
             }
         }
@@ -1300,10 +1292,7 @@ namespace FT8XXXOnOffTester
         /// <param name="obj"></param>
         void ChangeVoltage(object voltage)
         {
-            if (usbController == null)
-            {
-            }
-            else
+            if (usbController != null)
                 usbController.OnAllChannelVoltageChange(voltage.ToString());
         }
 
@@ -1312,8 +1301,7 @@ namespace FT8XXXOnOffTester
         /// </summary>
         public void DispatcherThread()
         {
-            DateTime startTime, stopTime;
-            bool isOutputThreeLogSuccessByOne = true;
+            DateTime startTime;
             int wTemp = 0;
             byte test_duptyOA_state = 0;
             byte test_duptyOB_state = 0;
@@ -1337,7 +1325,6 @@ namespace FT8XXXOnOffTester
                     {
                         break;
                     }
-                    bool boFindPressingStatus = false;
                     /*测试次数叠加*/
                     m_Mult_One_Per = 0;
                     m_Mult_Two_Per = 0;
@@ -1362,7 +1349,6 @@ namespace FT8XXXOnOffTester
                         logOutputController.WriteMessage($"Preparing {(i + 1).ToString()} ON Test.");
                     }));
                     startTime = DateTime.Now;
-                    isOutputThreeLogSuccessByOne = true;
                     while (true)
                     {
                         System.Threading.Thread.Sleep(1);
@@ -1384,9 +1370,6 @@ namespace FT8XXXOnOffTester
                             break;
                         }
                         vertifyRunningStatus();
-                        // This value is computed but nothing in the loop uses it.
-                        bool is5sTimeout_onning = (DateTime.Now - startTime).Seconds > 5 ? true : false;
-                        boFindPressingStatus = true;
                         if (m_bFinishedTest || m_bCanceled)
                         {
                             break;
@@ -1882,10 +1865,10 @@ namespace FT8XXXOnOffTester
                 // An empty config value falls back to the same default that the XAML uses.
                 startDuty.Text = (commonConfigSetting.StartDutyBox == "" ? "90" : commonConfigSetting.StartDutyBox);
                 startTime.Text = (commonConfigSetting.StartTime == "" ? "5" : commonConfigSetting.StartTime);
-                stopDuty.Text = (commonConfigSetting.StopDutyBox == "" ? "0" : commonConfigSetting.StopDutyBox); ;
+                stopDuty.Text = (commonConfigSetting.StopDutyBox == "" ? "0" : commonConfigSetting.StopDutyBox);
                 stopTime.Text = (commonConfigSetting.StopTime == "" ? "10" : commonConfigSetting.StopTime);
                 totalCount.Text = (commonConfigSetting.TotalCout == "" ? "100" : commonConfigSetting.TotalCout);
-                HideWin.IsChecked = commonConfigSetting.IsShowWindow ? true : false;
+                HideWin.IsChecked = commonConfigSetting.IsShowWindow;
                 isShowSavingScreen = !HideWin.IsChecked;
                 isSWGDM = commonConfigSetting.SWGDM;
             }
@@ -1979,7 +1962,7 @@ namespace FT8XXXOnOffTester
             /*初始化电压管理类*/
             usbController = new USBController();
 
-            bool isOpen = false; ;
+            bool isOpen = false;
             try
             {
                 // With no controller port selected, the checkbox is cleared again on a separate
@@ -2949,7 +2932,7 @@ namespace FT8XXXOnOffTester
         void SettingPortsSavingPath()
         {
             int chipMethodesSelection = ((chipType.SelectedIndex == 0) ? 0 : 1);
-            bool isMultChip = (bool)(chipMethodesSelection == 0 ? false : true);
+            bool isMultChip = chipMethodesSelection != 0;
             if ((bool)volTextDis.IsChecked)
             {
                 SettingPortDetial("Skip_Vlot", isMultChip);
@@ -3066,7 +3049,7 @@ namespace FT8XXXOnOffTester
                 currentVoltage = 9;
             }
             // Total cycles is batches times the count per level, so 3 batches of 100 give 300.
-            totalLoopSteps = (int)batch * int.Parse(totalCount.Text);
+            totalLoopSteps = batch * int.Parse(totalCount.Text);
             logOutputController.WriteMessage($"Total:{totalLoopSteps.ToString()}");
             // Estimated time in seconds. For example, (5 s + 10 s) * 300 = 4500 s, which is 1 h 15
             // min.
@@ -3120,14 +3103,12 @@ namespace FT8XXXOnOffTester
             /*Setting All Ports SavingPath*/
             SettingPortsSavingPath();
             /*Create saving log*/
-            string folderToSavingString = $"{AppDomain.CurrentDomain.BaseDirectory}Log";
             statusLogName = $"{AppDomain.CurrentDomain.BaseDirectory}Log" + "\\" + string.Format("{0:yyyy_MM_dd_HH_mm_ss}", System.DateTime.Now) + "_status.csv";
             using (StreamWriter Sw = new StreamWriter(statusLogName, false))
             {
                 Sw.Write(AddHeaderInfoToCSVFile() + "\n");
                 Sw.Close();
             }
-            folderToSavingString = null;
             // Start the thread
             if (timeThread.ThreadState == System.Threading.ThreadState.Unstarted)
                 timeThread.Start();
@@ -3229,7 +3210,7 @@ namespace FT8XXXOnOffTester
                     usbController.TurnOnPowerOutput();
                 }
             }
-            catch (Exception exp)
+            catch (Exception)
             {
 
             }
@@ -3499,7 +3480,7 @@ namespace FT8XXXOnOffTester
             int iTempC;
             // The previous device count is taken before any list changes, so a count that grew or
             // shrank can be detected against it.
-            int iOldDevs = arrDeviceSN.ToArray().Count();
+            int iOldDevs = arrDeviceSN.Count;
             if (nDevNum > 1)
             {
                 if (IsFirstStart == true)//将第一次枚举忽略
@@ -3508,7 +3489,7 @@ namespace FT8XXXOnOffTester
                     IsFirstStart = false;
                 }
             }
-            if (nDevNum > iOldDevs && m_DevList.ToArray().Count() != 0)
+            if (nDevNum > iOldDevs && m_DevList.Count != 0)
             {//取消多厂家设备泛用性原则
                 i32Flag = 3;//标记为多port下执行结束
             }
@@ -3672,8 +3653,6 @@ namespace FT8XXXOnOffTester
                         logOutputController.WriteMessage($"Port{newDevMapInfo.wPortIndex}:Plugin. Out of range of the test port, replace the port.");
                         return false;
                     }
-                    /*读取测试机PortSN和名称*/
-                    string readDevNewPortSN = new string(newDevMapInfo.tszDevSN);
                     /*判断Port的合法性*/
                     logOutputController.WriteMessage($"Port{newDevMapInfo.wPortIndex}:Preparing...");
                     /*判断芯片类型*/
@@ -3767,11 +3746,7 @@ namespace FT8XXXOnOffTester
                                 // removed.
                                 if (m_DevList.ElementAt(i).DevWorkState == CDevListItemData.WORKER_STATE.WS_DOINGTASK)
                                 {
-                                    while (true)
-                                    {
-                                        System.Threading.Thread.Sleep(2000);
-                                        break;
-                                    }
+                                    System.Threading.Thread.Sleep(2000);
                                     PulloutUSBDevice(strPlug);
                                     m_DevList.RemoveAt(i);
                                 }//线程锁设备信息后才移除设备
@@ -3874,8 +3849,6 @@ namespace FT8XXXOnOffTester
                         {
                             return false;
                         }
-                        /*读取PortSN和配置*/
-                        string readDevNewPortSN = new string(newDevMapInfo.tszDevSN);
                         /*read chip type of Port*/
                         logOutputController.WriteMessage($"Port{newDevMapInfo.wPortIndex}:Prepareing...");
                         int modelSelection = -1;
@@ -4251,7 +4224,7 @@ namespace FT8XXXOnOffTester
             string[] portNameList = System.IO.Ports.SerialPort.GetPortNames();
             portSelect.Items.Clear();
             portSelect.Items.Add("Update");
-            if (portNameList.ToList().Count() > 0)
+            if (portNameList.Length > 0)
             {
                 foreach (string str in portNameList)
                 {
@@ -4334,7 +4307,7 @@ namespace FT8XXXOnOffTester
                             return false;
                         }
                     }
-                    catch (Exception exp)
+                    catch (Exception)
                     {
                         logOutputController.WriteMessage($"Port{port.ToString()}:8213 Code Initialized Failed.");
                         return false;
@@ -4438,7 +4411,7 @@ namespace FT8XXXOnOffTester
                             logOutputController.WriteMessage($"Port{port.ToString()}:{chipName} Regist I2C Failed.");
                         }
                     }
-                    catch (Exception exp)
+                    catch (Exception)
                     {
                         logOutputController.WriteMessage($"Port{port.ToString()}:{chipName} Code Initialized Failed");
                         return false;
@@ -4637,7 +4610,6 @@ namespace FT8XXXOnOffTester
         {
             // Lets OnClosing skip its running test checks.
             isForceExit = true;
-            DateTime opStartTime = System.DateTime.Now;
             if (savingTH != null)
             {
                 savingTH.Abort();

@@ -141,7 +141,7 @@ namespace FT8XXXOnOffTester
             {
                 List<SerialPort> portLists = new List<SerialPort>();
                 string[] portnames = SerialPort.GetPortNames();
-                portNamesNum = portnames.ToList().Count();
+                portNamesNum = portnames.Length;
                 // An empty DirectOpenPort means scan every port the system lists.
                 if (DirectOpenPort.Length == 0)
                 {
@@ -149,8 +149,7 @@ namespace FT8XXXOnOffTester
                     {
                         FindRightPort fdp = new FindRightPort(p);
                         fdp.StartFinding();
-                        SerialPort addSP = fdp.foundPort;
-                        portLists.Add(addSP);
+                        portLists.Add(fdp.foundPort);
                     }
 
                 }
@@ -158,8 +157,7 @@ namespace FT8XXXOnOffTester
                 {
                     FindRightPort fdp = new FindRightPort(DirectOpenPort);
                     fdp.StartFinding();
-                    SerialPort addSP = fdp.foundPort;
-                    portLists.Add(addSP);
+                    portLists.Add(fdp.foundPort);
                 }
 
                 foreach (SerialPort serialPort in portLists)
