@@ -1301,7 +1301,6 @@ namespace FT8XXXOnOffTester
         /// </summary>
         public void DispatcherThread()
         {
-            DateTime startTime;
             int wTemp = 0;
             byte test_duptyOA_state = 0;
             byte test_duptyOB_state = 0;
@@ -1348,7 +1347,6 @@ namespace FT8XXXOnOffTester
                     {
                         logOutputController.WriteMessage($"Preparing {(i + 1).ToString()} ON Test.");
                     }));
-                    startTime = DateTime.Now;
                     while (true)
                     {
                         System.Threading.Thread.Sleep(1);
@@ -3511,7 +3509,6 @@ namespace FT8XXXOnOffTester
             // arrPulloutDeviceSN so the flag 2 or flag 4 pass can remove it.
             if (nDevNum < iOldDevs)// 如果找到的设备数目少于之前的设备数目
             {
-                temp5 = 0;
                 if (nDevNum <= 0)//如果端口测试机上没有p了设备
                 {
                     for (i = 0; i < iOldDevs; i++)
@@ -3522,7 +3519,6 @@ namespace FT8XXXOnOffTester
                             strSNTempA = strNotFindDev;
                             if (strSNTempA.CompareTo(readDevSN.ToString()) == 0)
                             {
-                                temp5++;
                                 continue;
                             }
                             else
